@@ -1,0 +1,7 @@
+namespace ExtensionInstallerLib
+{
+    public enum BrowserType : ushort
+    {
+        CHROME = 1
+    };
+}
