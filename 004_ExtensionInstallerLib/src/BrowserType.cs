@@ -2,6 +2,6 @@ namespace ExtensionInstallerLib
 {
     public enum BrowserType : ushort
     {
-        CHROME = 1
+        Chrome = 1
     };
 }

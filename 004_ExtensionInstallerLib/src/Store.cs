@@ -91,7 +91,7 @@ namespace ExtensionInstallerLib
             var dirs = Directory.GetDirectories(source);
             foreach (string dir in dirs)
             {
-                var dics = dir.Split('\\');
+                var dics = dir.Split('\\', '/');
                 var dirName = dics[dics.Length - 1];
 
                 var temp1 = Path.Combine(target, dirName);
