@@ -31,7 +31,7 @@ namespace Tests
             Directory.Delete(Root, true);
         }
 
-        public static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -43,7 +43,7 @@ namespace Tests
         /// <summary>
         /// Puts a manifest and both packages of the given version into the store's folder.
         /// </summary>
-        public static void Publish(string storeFolder, string version)
+        internal static void Publish(string storeFolder, string version)
         {
             string package = Path.Combine(storeFolder, "..", "package_" + version);
             Directory.CreateDirectory(package);
@@ -54,6 +54,19 @@ namespace Tests
                 ZipFile.CreateFromDirectory(package, Path.Combine(storeFolder, name + ".zip"));
             }
             File.WriteAllText(Path.Combine(storeFolder, "manifest.json"), JsonConvert.SerializeObject(new AssemblyManifest { extensionVersion = version }));
+        }
+
+        /// <summary>
+        /// Starts a copy of sleep under the given process name.
+        /// </summary>
+        internal static Process StartSleep(string folder, string name)
+        {
+            string program = Path.Combine(folder, name);
+            if (!File.Exists(program))
+            {
+                File.Copy("/bin/sleep", program);
+            }
+            return Process.Start(program, "60");
         }
 
         private ExtensionInstallerLib.ExtensionInstaller Installer(string storeApi)
@@ -139,9 +152,7 @@ namespace Tests
         {
             Publish(Path.Combine(Root, "store"), "2.0.0");
             var installer = Installer(StoreApi);
-            string chrome = Path.Combine(Root, "chrome");
-            File.Copy("/bin/sleep", chrome);
-            var browser = Process.Start(chrome, "60");
+            var browser = StartSleep(Root, "chrome");
 
             Assert.True(installer.CheckBrowserPorcesser());
             installer.AutoInstall();

@@ -76,8 +76,8 @@ namespace GaldaVik
             foreach (var item in registAccounts)
             {
                 // Keeps loaded user hives whose SID has the S-1-5-21- prefix and skips their
-                // paired _Classes hives.
-                if (item.Contains("S-1-5-21-") && !item.Contains("_Classes"))
+                // paired _Classes hives. Key names compare without case, as the registry's do.
+                if (item.ToUpperInvariant().Contains("S-1-5-21-") && !item.ToUpperInvariant().Contains("_CLASSES"))
                 {
                     // Volatile Environment exists only for a logged-on session, so a hive without
                     // it makes OpenSubKey return null and this line throw.
