@@ -34,6 +34,11 @@ namespace StoreServer
                     {
                         Answer(listener.GetContext(), folder);
                     }
+                    catch (ObjectDisposedException)
+                    {
+                        // Mono's HttpListener still reports IsListening once it is disposed.
+                        return;
+                    }
                     catch (Exception e)
                     {
                         if (listener.IsListening)
