@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
 using Weltanex.Lib.Database;
 using Weltanex.Lib.Database.Connection.FormsUI;
 using Xunit;
@@ -93,6 +95,40 @@ namespace Tests
             storage.Put("SecondContext", "good");
 
             Assert.False(DatabaseConnectionConfigurator.InitializeDatabaseAccessClasses(handler, storage, false, typeof(FirstContext), typeof(SecondContext)));
+            Assert.Equal(new[] { "register FirstContext", "check FirstContext" }, handler.Calls);
+        }
+
+        [Fact]
+        public void CancelInTheDialogStopsAtThatType()
+        {
+            storage.Put("FirstContext", "bad");
+            storage.Put("SecondContext", "good");
+            int shown = 0;
+            Form last = null;
+            // Presses Cancel on the first dialog; a dialog shown again gets a connection that
+            // validates, so the call ends either way.
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible);
+                    if (form == null || form == last)
+                    {
+                        return;
+                    }
+                    last = form;
+                    if (++shown > 1)
+                    {
+                        form.Controls.OfType<ComboBox>().Single().SelectedIndex = 0;
+                        form.Controls.OfType<TextBox>().Single().Text = "good";
+                    }
+                    form.DialogResult = shown > 1 ? DialogResult.OK : DialogResult.Cancel;
+                };
+                timer.Start();
+
+                Assert.False(DatabaseConnectionConfigurator.InitializeDatabaseAccessClasses(handler, storage, true, typeof(FirstContext), typeof(SecondContext)));
+            }
+            Assert.Equal(1, shown);
             Assert.Equal(new[] { "register FirstContext", "check FirstContext" }, handler.Calls);
         }
 

@@ -152,6 +152,8 @@ namespace Tests
             string sid = "S-1-5-21-" + Guid.NewGuid().ToString("N");
             Registry.Users.CreateSubKey(sid + @"\Volatile Environment").SetValue("USERNAME", "someone");
             Registry.Users.CreateSubKey(sid + "_Classes");
+            // A hive loaded without a logon session has no Volatile Environment and is skipped.
+            Registry.Users.CreateSubKey(sid + "-1");
             try
             {
                 var user = Assert.Single(WindowsUser.GetSysUserInfo(), u => u.SId.StartsWith(sid, StringComparison.OrdinalIgnoreCase));
@@ -162,6 +164,7 @@ namespace Tests
             {
                 Registry.Users.DeleteSubKeyTree(sid);
                 Registry.Users.DeleteSubKeyTree(sid + "_Classes");
+                Registry.Users.DeleteSubKeyTree(sid + "-1");
             }
         }
 

@@ -159,9 +159,9 @@ namespace ExtensionInstaller
                 string args = "";
                 for (int i = 1; i < commmandLines.Length; ++i)
                 {
-                    // Arguments are joined with spaces and no quoting, so a value containing
-                    // spaces splits into several tokens in the relaunched process.
-                    args += commmandLines[i] + " ";
+                    // Each argument is quoted, so a value containing spaces stays one token in
+                    // the relaunched process.
+                    args += "\"" + commmandLines[i] + "\" ";
                 }
                 var startInfo = new ProcessStartInfo(Assembly.GetExecutingAssembly().CodeBase);
                 startInfo.Arguments = args;

@@ -66,7 +66,7 @@ namespace Weltanex.Lib.Database.Connection.FormsUI
       }
 
     /// <summary>
-    /// Repeats the dialog until a validated configuration is returned.
+    /// Repeats the dialog until a validated configuration is returned or the user cancels.
     /// </summary>
     private static bool Configure(string connectionId, Func<DatabaseConnectionConfiguration, bool> validateConfigFunc)
       {
@@ -79,7 +79,7 @@ namespace Weltanex.Lib.Database.Connection.FormsUI
 	  dataConnectionDialog.Title = $"Database connection: {connectionId}";
 	  DataSource.AddStandardDataSources(dataConnectionDialog);
 
-	  // The only exit is a connection that validates, or an exception such as a null
+	  // The exits are a connection that validates, Cancel, or an exception such as a null
 	  // SelectedDataSource.
 	  while (!isConnectionOk)
 	    {
@@ -104,8 +104,9 @@ namespace Weltanex.Lib.Database.Connection.FormsUI
 	      }
 	    else
 	      {
-	      // Cancel does not leave the loop; the dialog is shown again.
+	      // Cancel leaves the loop and reports false.
 	      isConnectionOk = false;
+	      break;
 	      }
 	    }
 	  }

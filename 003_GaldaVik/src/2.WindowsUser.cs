@@ -80,15 +80,23 @@ namespace GaldaVik
                 if (item.ToUpperInvariant().Contains("S-1-5-21-") && !item.ToUpperInvariant().Contains("_CLASSES"))
                 {
                     // Volatile Environment exists only for a logged-on session, so a hive without
-                    // it makes OpenSubKey return null and this line throw.
-                    var username = (string)composition.OpenSubKey(item).OpenSubKey("Volatile Environment").GetValue("USERNAME");
-                    var localUser = new USER_INFO
+                    // it is skipped. Both keys are closed after use.
+                    using (var userKey = composition.OpenSubKey(item))
+                    using (var sessionKey = userKey?.OpenSubKey("Volatile Environment"))
                     {
-                        Username = username,
-                        SId = item
-                    };
+                        if (sessionKey == null)
+                        {
+                            continue;
+                        }
+                        var username = (string)sessionKey.GetValue("USERNAME");
+                        var localUser = new USER_INFO
+                        {
+                            Username = username,
+                            SId = item
+                        };
 
-                    lstUser.Add(localUser);
+                        lstUser.Add(localUser);
+                    }
                 }
             }
             return lstUser;

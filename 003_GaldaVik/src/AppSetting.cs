@@ -45,8 +45,8 @@ namespace GaldaVik
         public SettingModel()
         {
             Users = new List<User>();
-            // Defaults apply only when no setting file exists; a file missing some members keeps
-            // these defaults for them.
+            // Defaults apply when no setting file exists or it can't be read; a file missing some
+            // members keeps these defaults for them.
             StoreApi = "http://192.168.1.9:31398";
             IgnoreKillProcessConfirm = false;
             Port = 35002;
@@ -87,17 +87,17 @@ namespace GaldaVik
                     string setting = File.ReadAllText(configFile);
 
                     // TypeNameHandling.None stops the JSON from choosing which .NET types get
-                    // created.
+                    // created. An empty file reads as null and gets the defaults.
                     Model = JsonConvert.DeserializeObject<SettingModel>(setting, new JsonSerializerSettings
                     {
                         TypeNameHandling = TypeNameHandling.None
-                    });
+                    }) ?? new SettingModel();
                 }
                 catch (Exception e)
                 {
-                    // On a read or parse failure Model stays null, and callers that read
-                    // Model.Users then throw.
+                    // On a read or parse failure the defaults are used, as with no file.
                     Console.WriteLine(e);
+                    Model = new SettingModel();
                 }
             }
             else
