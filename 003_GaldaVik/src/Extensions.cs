@@ -14,7 +14,7 @@ namespace GaldaVik
         public async Task<object> CheckUpdate(dynamic input)
         {
             string storeApi = null;
-            string brawser = "chrome";
+            string browser = "chrome";
 
             try
             {
@@ -23,7 +23,7 @@ namespace GaldaVik
                 storeApi = (string)input.storeApi;
                 // If storeApi was missing, the browser assignment is skipped too and stays
                 // "chrome".
-                brawser = (string)input.browser;
+                browser = (string)input.browser;
             }
             catch (Exception e)
             {
@@ -31,15 +31,15 @@ namespace GaldaVik
 
             // Every browser value ends up as Chrome; the if only reassigns the same value.
             BrowserType browserType = BrowserType.Chrome;
-            if (brawser == "chrome")
+            if (browser == "chrome")
             {
                 browserType = BrowserType.Chrome;
             }
 
             ExtensionInstaller installer = new ExtensionInstaller(storeApi, browserType, 0, null);
-            CheckUpdateResult fileData = installer.CheckUpdate();
+            CheckUpdateResult updateResult = installer.CheckUpdate();
             
-            return installer.SerializeObject(fileData);
+            return installer.SerializeObject(updateResult);
         }
     }
 }

@@ -277,9 +277,9 @@ namespace GaldaVik
             info.SystemVersion = GetVersionByBuild(build);
             info.SystemBuild = build;
             info.SystemType = GetSystemType();
-            var exstorage = GetTotalPhysicalMemory();
+            var totalMemory = GetTotalPhysicalMemory();
             // A failed memory query gives -1 bytes, which turns into a small negative GB value.
-            info.Memory = ToFileFormat(exstorage, FileSizeUnit.GB);
+            info.Memory = ToFileFormat(totalMemory, FileSizeUnit.GB);
             info.Cpu = GetCpuName();
             info.Disks = GetDiskInfo();
 

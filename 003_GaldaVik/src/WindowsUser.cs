@@ -71,8 +71,8 @@ namespace GaldaVik
         public static List<USER_INFO> GetSysUserInfo()
         {
             List<USER_INFO> lstUser = new List<USER_INFO>();
-            Microsoft.Win32.RegistryKey composition = Microsoft.Win32.Registry.Users;
-            string[] registAccounts = composition.GetSubKeyNames();
+            Microsoft.Win32.RegistryKey usersKey = Microsoft.Win32.Registry.Users;
+            string[] registAccounts = usersKey.GetSubKeyNames();
             foreach (var item in registAccounts)
             {
                 // Keeps loaded user hives whose SID has the S-1-5-21- prefix and skips their
@@ -81,7 +81,7 @@ namespace GaldaVik
                 {
                     // Volatile Environment exists only for a logged-on session, so a hive without
                     // it is skipped. Both keys are closed after use.
-                    using (var userKey = composition.OpenSubKey(item))
+                    using (var userKey = usersKey.OpenSubKey(item))
                     using (var sessionKey = userKey?.OpenSubKey("Volatile Environment"))
                     {
                         if (sessionKey == null)
