@@ -82,47 +82,45 @@ namespace ExtensionInstallerLib
             var files = Directory.GetFiles(source);
             foreach (string file in files)
             {
-                var temp1 = Path.GetFileName(file);
-                var temp2 = Path.Combine(target, temp1);
+                var fileName = Path.GetFileName(file);
+                var targetFile = Path.Combine(target, fileName);
 
-                File.Copy(file, temp2);
+                File.Copy(file, targetFile);
             }
 
             var dirs = Directory.GetDirectories(source);
             foreach (string dir in dirs)
             {
-                var dics = dir.Split('\\', '/');
-                var dirName = dics[dics.Length - 1];
+                var pathParts = dir.Split('\\', '/');
+                var dirName = pathParts[pathParts.Length - 1];
 
-                var temp1 = Path.Combine(target, dirName);
-                var temp2 = Path.Combine(source, dirName);
-                CopyFolder(temp1, temp2);
+                var targetDir = Path.Combine(target, dirName);
+                var sourceDir = Path.Combine(source, dirName);
+                CopyFolder(targetDir, sourceDir);
             }
 
         }
 
         public string UnZipFile(string filePath, string folder = "")
         {
-            string chromeExtensionFolder = this.FolderPath;
-
             //update package
-            chromeExtensionFolder = Path.Combine(FolderPath, folder);
-            DeleteFolder(chromeExtensionFolder);
+            string packageFolder = Path.Combine(FolderPath, folder);
+            DeleteFolder(packageFolder);
    
-            if (!Directory.Exists(chromeExtensionFolder))
+            if (!Directory.Exists(packageFolder))
             {
-                Directory.CreateDirectory(chromeExtensionFolder);
+                Directory.CreateDirectory(packageFolder);
             }
             ZipFile.ExtractToDirectory(
                                         filePath,
-                                        chromeExtensionFolder
+                                        packageFolder
                                     );
-            return chromeExtensionFolder;
+            return packageFolder;
         }
 
         public string GetRemoteHash(string fileName)
         {
-            string restult = "remote";
+            string result = "remote";
 
             try
             {
@@ -137,14 +135,14 @@ namespace ExtensionInstallerLib
 
                     var res = JsonConvert.DeserializeObject<HashRes>(new StreamReader(wr.GetResponseStream()).ReadToEnd());
 
-                    restult = res.sha256Code;
+                    result = res.sha256Code;
                 }
             }
             catch (Exception e)
             {
                 Console.WriteLine(e);
             }
-            return restult;
+            return result;
         }
 
         public string GetLocalHash(string fileName)
