@@ -40,20 +40,20 @@ namespace ExtensionInstallerLib
         }
 
         public static string ProcessParams(object[] infos){
-            string insRes = "["+GetTimeString()+"]:";
+            string message = "["+GetTimeString()+"]:";
             int index = 0;
             foreach(object info in infos){
                 try{
-                    insRes += JsonConvert.SerializeObject(info);
+                    message += JsonConvert.SerializeObject(info);
                 }catch(Exception ex){
-                    insRes += info.ToString();
+                    message += info.ToString();
                 }
                 if(index != infos.Length - 1){
-                    insRes += ",";
+                    message += ",";
                 }
                 index++;
             }
-            return insRes;
+            return message;
         }
 
         public static void WriteLog(string content,string fileName){
@@ -156,11 +156,11 @@ namespace ExtensionInstallerLib
                 long rowLength = 0;
                 if((rowLength = ReadRow(fs)) != -1){
                     //修改首行时间
-                    string firstlin = curDate.ToString("o") + "@" + GetTimeString()+"\n";
+                    string firstline = curDate.ToString("o") + "@" + GetTimeString()+"\n";
                     
                     fs.Seek(-rowLength, SeekOrigin.Current);
                     
-                    byte[] modifyByte = Encoding.UTF8.GetBytes(firstlin);
+                    byte[] modifyByte = Encoding.UTF8.GetBytes(firstline);
                     fs.Write(modifyByte, 0, modifyByte.Length);
 
                     ReadRow(fs);
@@ -184,8 +184,8 @@ namespace ExtensionInstallerLib
             }
             try{
                 File.Move(filePath, archiveFilePath);
-                string firstlin = GetTimeString() + "@" + GetTimeString() + "\n";
-                File.WriteAllText(filePath, firstlin);
+                string firstline = GetTimeString() + "@" + GetTimeString() + "\n";
+                File.WriteAllText(filePath, firstline);
             }catch{
                 Console.WriteLine("err");
             }
