@@ -154,11 +154,11 @@ namespace Tests
             var installer = Installer(StoreApi);
             var browser = StartSleep(Root, "chrome");
 
-            Assert.True(installer.CheckBrowserPorcesser());
+            Assert.True(installer.CheckBrowserProcess());
             installer.AutoInstall();
 
             Assert.True(browser.WaitForExit(5000));
-            Assert.False(installer.CheckBrowserPorcesser());
+            Assert.False(installer.CheckBrowserProcess());
         }
     }
 }

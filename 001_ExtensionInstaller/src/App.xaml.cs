@@ -102,7 +102,7 @@ namespace ExtensionInstaller
         {
             // True means the browser process was found, so the user is asked to retry or
             // force-close.
-            var confirmed = Installer.CheckBrowserPorcesser();
+            var confirmed = Installer.CheckBrowserProcess();
             if (confirmed)
             {
                 Confirm.Show();

@@ -43,7 +43,7 @@ namespace ExtensionInstallerLib
         /// <summary>
         /// True while a process of the chosen browser runs.
         /// </summary>
-        public bool CheckBrowserPorcesser()
+        public bool CheckBrowserProcess()
         {
             return Process.GetProcessesByName(BrowserName).Length > 0;
         }
