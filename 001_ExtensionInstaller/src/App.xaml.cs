@@ -102,14 +102,14 @@ namespace ExtensionInstaller
         {
             // True means the browser process was found, so the user is asked to retry or
             // force-close.
-            var confirmed = Installer.CheckBrowserProcess();
-            if (confirmed)
+            var isBrowserRunning = Installer.CheckBrowserProcess();
+            if (isBrowserRunning)
             {
                 Confirm.Show();
             }
             else
             {
-                InstallInstension();
+                InstallExtension();
             }
         }
         private void HandleConfirm(ConfirmStatus status)
@@ -124,7 +124,7 @@ namespace ExtensionInstaller
             }
             else if (status == ConfirmStatus.Cancel)
             {
-                InstallInstension();
+                InstallExtension();
             }
             else
             {
@@ -133,7 +133,7 @@ namespace ExtensionInstaller
             }
         }
 
-        private void InstallInstension()
+        private void InstallExtension()
         {
             Installer.AutoInstall();
             Console.WriteLine(Installer.SerializeObject(new ExecuteResult<string>("Install","install success")));
@@ -155,13 +155,13 @@ namespace ExtensionInstaller
             var isAdmin = principal.IsInRole(WindowsBuiltInRole.Administrator);
             if (isAdmin == false)
             {
-                var commmandLines = Environment.GetCommandLineArgs();
+                var commandLines = Environment.GetCommandLineArgs();
                 string args = "";
-                for (int i = 1; i < commmandLines.Length; ++i)
+                for (int i = 1; i < commandLines.Length; ++i)
                 {
                     // Each argument is quoted, so a value containing spaces stays one token in
                     // the relaunched process.
-                    args += "\"" + commmandLines[i] + "\" ";
+                    args += "\"" + commandLines[i] + "\" ";
                 }
                 var startInfo = new ProcessStartInfo(Assembly.GetExecutingAssembly().CodeBase);
                 startInfo.Arguments = args;
@@ -169,7 +169,7 @@ namespace ExtensionInstaller
                 startInfo.Verb = "runas";
                 try
                 {
-                    var proccess = Process.Start(startInfo);
+                    Process.Start(startInfo);
                 }
                 catch (Exception) { }
                 Environment.Exit(0);

@@ -74,7 +74,7 @@ namespace ExtensionInstaller
         /// With AutoClose the window closes before listeners are notified, so a handler must not
         /// reuse it; App turns AutoClose off for that reason.
         /// </summary>
-        private void ChangStatus(ConfirmStatus status)
+        private void ChangeStatus(ConfirmStatus status)
         {
             Status = status;
             if (AutoClose)
@@ -88,13 +88,13 @@ namespace ExtensionInstaller
         }
         private void HandleOK(object sender, RoutedEventArgs e)
         {
-            ChangStatus(ConfirmStatus.Ok);
+            ChangeStatus(ConfirmStatus.Ok);
         }
      
 
         private void HandleCancel(object sender, RoutedEventArgs e)
         {
-            ChangStatus(ConfirmStatus.Cancel);
+            ChangeStatus(ConfirmStatus.Cancel);
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace ExtensionInstaller
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                ChangStatus(ConfirmStatus.Close);
+                ChangeStatus(ConfirmStatus.Close);
             }
         }
         /// <summary>
